@@ -10,7 +10,8 @@ using KNmNcdivBD.ServiceReference;
 
 namespace KNmNcdivWCF
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono solo manda el texto de una FaultException simple al cliente con IncludeExceptionDetailInFaults.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorKNmNcdiv : IKNmNcdivWCF
     {
         private static readonly Dictionary<string, List<object>> proveedores = new Dictionary<string, List<object>>();
