@@ -17,12 +17,11 @@ namespace KNmNcdivWCF
         private static readonly Dictionary<string, List<object>> proveedores = new Dictionary<string, List<object>>();
         private bool sesionIniciada;
 
-        public static int Main(string[] args)
+        public static void Main(string[] args)
         {
             var host = Abrir(int.Parse(args[0]));
             Console.WriteLine("Escuchando en " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
-            return 0;
         }
 
         public static ServiceHost Abrir(int puerto)
