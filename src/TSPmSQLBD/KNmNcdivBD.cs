@@ -71,11 +71,9 @@ namespace KNmNcdivBD
                 object V_res = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return V_res ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                object V_res = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return V_res ?? DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)
             {

@@ -147,6 +147,11 @@ namespace KNmNcdivBD.Tests
             Assert.Equal(2, pasarela.AS_DataRequest("Empleados", new object[] { 1, 2 }));
             pasarela.AS_Execute("Empleados", "DELETE", ref parametros, ref ownerData);
             Assert.Equal("DELETE", ownerData);
+
+            // Tras un TimeoutException el lote no se reenvía (el servidor pudo haberlo aplicado).
+            this.Reiniciar();
+            var falla = Assert.Throws<COMException>(() => pasarela.AS_ApplyUpdates("Empleados", paquete, 0, out errores, ref ownerData));
+            Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
         }
 
         [Fact]
