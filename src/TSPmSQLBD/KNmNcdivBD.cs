@@ -485,15 +485,9 @@ namespace KNmNcdivBD
                 pDataOUT = pDataOUT2;
                 return res;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                var pDataIN2 = (object[])pDataIN;
-                object[] pDataOUT2;
-                var res = this.com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
-
-                pDataOUT = pDataOUT2;
-                return res;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

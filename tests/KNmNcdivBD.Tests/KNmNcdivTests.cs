@@ -125,6 +125,11 @@ namespace KNmNcdivBD.Tests
 
             Assert.Equal(1, pasarela.EjecutarSQL(new object[] { "" }, out salida, out error));
             Assert.NotEmpty(error);
+
+            // Tras un TimeoutException la sentencia no se ejecuta otra vez (el servidor pudo haberla ejecutado).
+            this.Reiniciar();
+            var falla = Assert.Throws<COMException>(() => pasarela.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", falla.Message);
         }
 
         [Fact]
