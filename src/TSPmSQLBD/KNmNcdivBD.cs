@@ -11,7 +11,7 @@ namespace KNmNcdivBD
     [Guid("D201D629-16F0-4F8B-B407-B9B137BE3B70")]
     public interface IProgramGateway
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);       
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -32,24 +32,24 @@ namespace KNmNcdivBD
         private IKNmNcdivWCF com;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in, g_data_out;
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_host, g_puerto;
 
 
         public KNmNcdiv() { }
 
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_puerto);
             var status = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
             if (status == 1)
                 throw new COMException(this.g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string puerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            this.com = new KactusDiscovery.ServiceWrapper<IKNmNcdivWCF>(valueA, valueB).Channel;
+            this.g_host = host;
+            this.g_puerto = puerto;
+            this.com = new KactusDiscovery.ServiceWrapper<IKNmNcdivWCF>(host, puerto).Channel;
         }
 
         #region Metodos de IAppServer
