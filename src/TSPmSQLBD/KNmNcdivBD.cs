@@ -58,8 +58,7 @@ namespace KNmNcdivBD
         {
             try
             {
-                object V_res = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return V_res ?? DBNull.Value;
+                return this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex)
             {
@@ -68,8 +67,7 @@ namespace KNmNcdivBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object V_res = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return V_res ?? DBNull.Value;
+                return this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException ex)
             {
@@ -268,9 +266,8 @@ namespace KNmNcdivBD
             try
             {
                 this.g_data_in = p_data_in;
-                var data_in = (object[])p_data_in;
                 object[] p_data_out2;
-                var res = this.com.ProgramLogin(data_in, out p_data_out2, out p_txtError);
+                var res = this.com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
 
                 p_data_out = p_data_out2;
                 return res;
@@ -385,9 +382,8 @@ namespace KNmNcdivBD
         {
             try
             {
-                var pArrPrograma2 = (object[])pArrPrograma;
                 object[] pDataOUT2;
-                this.com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (FaultException ex)
@@ -412,10 +408,7 @@ namespace KNmNcdivBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
-                var res = this.com.GenerarRMT(pDataIN2);
-
-                return res;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -439,8 +432,7 @@ namespace KNmNcdivBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
-                this.com.AsignaEmpresa(pDataIN2);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -464,9 +456,8 @@ namespace KNmNcdivBD
         {
             try
             {
-                var pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                var res = this.com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                var res = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
 
                 pDataOUT = pDataOUT2;
                 return res;
@@ -478,9 +469,8 @@ namespace KNmNcdivBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                var pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                var res = this.com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                var res = this.com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
 
                 pDataOUT = pDataOUT2;
                 return res;
