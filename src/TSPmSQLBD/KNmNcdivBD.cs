@@ -88,7 +88,7 @@ namespace KNmNcdivBD
                 Params = "";
 
             object[] res;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 res = (object[])Params;
             else
             {
